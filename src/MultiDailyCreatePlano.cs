@@ -53,7 +53,7 @@ namespace MultiDailyCreatePlano
 
             string logPath = MultiDailyCreatePlano_LogDirectory + "\\" + LastLogHeaderFile;
             string inlineQueryResult = "";
-            string planogramNames = "";
+            string printedPlanogramIds = "";
             int counter = 0;
  
             // The log directory and header file must already resolve here; every later message
@@ -138,7 +138,7 @@ namespace MultiDailyCreatePlano
                                 spacePlanning.PrintUsingLayout(layoutPath, SpaceSelection.All, "JDA PDF Writer", pdfPath);
                                 // Only IDs whose PDF printed are added, so this list can be
                                 // shorter than the processed-ID list written at the end.
-                                planogramNames = planogramNames + planogramId.ToString() + ",";
+                                printedPlanogramIds = printedPlanogramIds + planogramId.ToString() + ",";
                                 counter++;
                             }
                             catch (Exception printingException)
@@ -157,7 +157,7 @@ namespace MultiDailyCreatePlano
 
                     if (counter > 0)
                     {
-                        File.AppendAllLines(logPath, new string[] { "Successfully created PDF for :" + planogramNames});
+                        File.AppendAllLines(logPath, new string[] { "Successfully created PDF for :" + printedPlanogramIds});
                     }
                 }
             }
